@@ -148,7 +148,7 @@ namespace SelsaRo.AIF.MOM.Adapter
         /// </summary>
         /// <param name="errMsg">错误消息对象</param>
         /// <returns>消息对象字符串</returns>
-        [WebMethod]
+        [WebMethod(MessageName = "GetMessageByErrorMessage")]
         public string GetMessage(ErrorMessage errMsg)
         {
             MOMBaseAdapter momBase = new MOMBaseAdapter();
