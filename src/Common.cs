@@ -188,13 +188,13 @@ namespace SelsaRo.AIF.MOM.Adapter
                 }
                 return __sServer; 
             }
-            // Null or empty values are ignored, so the name can be overridden but not cleared; a
-            // later first read of either property re-runs initialisation and may overwrite a value
-            // set here.
+            // Null or empty values are ignored, so the name can be overridden but not cleared; the
+            // settings are read first, so a later first read does not overwrite a value set here.
             set 
             {
                 if (value != null && value.Length > 0)
                 {
+                    CommunicationType comType = MOMQuerySrvComProtocol;
                     __sServer = value;
                 }
             }

@@ -255,7 +255,7 @@ namespace SelsaRo.AIF.MOM.Adapter
                 for (int j = sentinel - 1; j >= 0 && sentinel >= 0; sentinel--, j--)
                 {
                     // Strict comparison keeps equal send times in their original order.
-                    if (ret[sentinel].SendAt < ret[j].SendAt)
+                    if (ret[sentinel].SendAt > ret[j].SendAt)
                     {
                         curErrMsg = ret[sentinel];
                         ret[sentinel] = ret[j];
@@ -517,9 +517,9 @@ namespace SelsaRo.AIF.MOM.Adapter
             //首先查询消息内容是否存在
             MOMMessage msgToEnqueue = null;
             string reason = "";
-            // Mode 3 reads publish storage; every other mode reads point-to-point storage, with
+            // Mode 2 reads publish storage; every other mode reads point-to-point storage, with
             // the flag true tried before false.
-            if (errorMsg.MsgMode == 3)
+            if (errorMsg.MsgMode == 2)
             {
                 msgToEnqueue = msgDbHelper.GetPubMsg(errorMsg.MessageID, true, out reason);
                 if (msgToEnqueue == null)
