@@ -18,16 +18,11 @@ namespace SelsaRo.AIF.MOM.Tests
 			this.hosts = hosts;
 		}
 
-		private static MOMReceiptState Sent(MOMMessage answer)
-		{
-			return TestDB.State(answer);
-		}
-
 		[Fact]
 		public void SendMessage_GoesThroughTheEnabledLocalPlugin()
 		{
 			MOMMessage msg = TestDB.Message(MsgMode.Async, DeliveryMode.Offline);
-			Assert.Equal(MOMReceiptStateTag.ValidatedSucc, Sent(new MOMAdapter().SendMessage(msg)).ReceiptStateTag);
+			Assert.Equal(MOMReceiptStateTag.ValidatedSucc, TestDB.State(new MOMAdapter().SendMessage(msg)).ReceiptStateTag);
 			Assert.Equal(1L, db.Count("Message", msg.MsgHead.MsgProperties.MsgID));
 		}
 
@@ -37,11 +32,11 @@ namespace SelsaRo.AIF.MOM.Tests
 			foreach (bool usingWebservice in new[] { true, false })
 			{
 				MOMMessage msg = TestDB.Message(MsgMode.Publish, DeliveryMode.Offline);
-				MOMReceiptState state = Sent(new MOMAdapter().SendMessage(msg, "localhost", usingWebservice));
+				MOMReceiptState state = TestDB.State(new MOMAdapter().SendMessage(msg, "localhost", usingWebservice));
 				Assert.Equal(MOMReceiptStateTag.ValidatedSucc, state.ReceiptStateTag);
 				Assert.Equal(1L, hosts.DB.Count("Message", msg.MsgHead.MsgProperties.MsgID));
 			}
-			MOMReceiptState failed = Sent(new MOMAdapter().SendMessage(
+			MOMReceiptState failed = TestDB.State(new MOMAdapter().SendMessage(
 				TestDB.Message(MsgMode.Async, DeliveryMode.Offline), "nohost.invalid", true));
 			Assert.Equal(MOMReceiptStateTag.Failed, failed.ReceiptStateTag);
 			Assert.NotEmpty(failed.Reason);
@@ -52,12 +47,12 @@ namespace SelsaRo.AIF.MOM.Tests
 		{
 			TestDB other = new TestDB();
 			MOMMessage msg = TestDB.Message(MsgMode.Async, DeliveryMode.Online);
-			Assert.Equal(MOMReceiptStateTag.ValidatedSucc, Sent(new MOMAdapter().SendMessage(msg, other.ConStr)).ReceiptStateTag);
+			Assert.Equal(MOMReceiptStateTag.ValidatedSucc, TestDB.State(new MOMAdapter().SendMessage(msg, other.ConStr)).ReceiptStateTag);
 			Assert.Equal(1L, other.Count("Message", msg.MsgHead.MsgProperties.MsgID));
 
 			db.Use();
 			msg = TestDB.Message(MsgMode.Async, DeliveryMode.Online);
-			Assert.Equal(MOMReceiptStateTag.ValidatedSucc, Sent(new MOMAdapter().SendMessage(msg, "")).ReceiptStateTag);
+			Assert.Equal(MOMReceiptStateTag.ValidatedSucc, TestDB.State(new MOMAdapter().SendMessage(msg, "")).ReceiptStateTag);
 			Assert.Equal(1L, db.Count("Message", msg.MsgHead.MsgProperties.MsgID));
 		}
 
@@ -69,13 +64,13 @@ namespace SelsaRo.AIF.MOM.Tests
 			try
 			{
 				local.SetAttribute("enabled", "false");
-				MOMReceiptState state = Sent(new MOMAdapter().SendMessage(TestDB.Message(MsgMode.Async, DeliveryMode.Offline)));
+				MOMReceiptState state = TestDB.State(new MOMAdapter().SendMessage(TestDB.Message(MsgMode.Async, DeliveryMode.Offline)));
 				Assert.Equal(MOMReceiptStateTag.Failed, state.ReceiptStateTag);
 				Assert.Equal("找不到组件注册信息.", state.Reason);
 
 				local.SetAttribute("enabled", "true");
 				assemblyPath.SetAttribute("value", "Missing.dll");
-				Assert.Equal("组件DLL不存在.", Sent(new MOMAdapter().SendMessage(TestDB.Message(MsgMode.Async, DeliveryMode.Offline))).Reason);
+				Assert.Equal("组件DLL不存在.", TestDB.State(new MOMAdapter().SendMessage(TestDB.Message(MsgMode.Async, DeliveryMode.Offline))).Reason);
 			}
 			finally
 			{
