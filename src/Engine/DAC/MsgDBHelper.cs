@@ -156,15 +156,18 @@ namespace SelsaRo.AIF.MOM.Engine.DAC
 
 		public bool GetP2PMsgChannelReport(string sMsgID, string channelID, bool isReceipt, out string sReport, out string reason)
 		{
-			sReport = ReadText("SELECT ReportXml FROM ChannelReport WHERE MsgID = @p0 AND Publish = 0 AND ChannelID = @p1 AND IsReceipt = @p2",
-				out reason, sMsgID, channelID, isReceipt);
-			return sReport != null;
+			return GetChannelReport(0, sMsgID, channelID, isReceipt, out sReport, out reason);
 		}
 
 		public bool GetPubMsgChannelReport(string sMsgID, string channelID, bool isReceipt, out string sReport, out string reason)
 		{
-			sReport = ReadText("SELECT ReportXml FROM ChannelReport WHERE MsgID = @p0 AND Publish = 1 AND ChannelID = @p1 AND IsReceipt = @p2",
-				out reason, sMsgID, channelID, isReceipt);
+			return GetChannelReport(1, sMsgID, channelID, isReceipt, out sReport, out reason);
+		}
+
+		private bool GetChannelReport(int publish, string sMsgID, string channelID, bool isReceipt, out string sReport, out string reason)
+		{
+			sReport = ReadText("SELECT ReportXml FROM ChannelReport WHERE MsgID = @p0 AND Publish = @p1 AND ChannelID = @p2 AND IsReceipt = @p3",
+				out reason, sMsgID, publish, channelID, isReceipt);
 			return sReport != null;
 		}
 
