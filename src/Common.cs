@@ -28,23 +28,24 @@ namespace SelsaRo.AIF.MOM.Adapter
 		{
 			get
 			{
-				// The null check runs outside the lock and is not repeated inside, so two first
-				// callers can each build and load a document; the last assignment wins.
+				// The null check is repeated inside the lock, and the document is published only
+				// after Load, so no caller sees one that is still loading.
 				if (Common.__cfgDom == null)
 				{
 					string cfgPath = Common.__sCfgPath;
                     lock (commonLock)
                     {
+                        if (Common.__cfgDom != null) return Common.__cfgDom;
+                        XmlDocument cfgDom = new XmlDocument();
                         try
                         {
-                            Common.__cfgDom = new XmlDocument();
-
                             // If Load throws, the empty XmlDocument stays cached and is never
                             // reloaded, so later reads see a document with no DocumentElement;
                             // callers catch the resulting exception and fall back.
-                            Common.__cfgDom.Load(cfgPath);
+                            cfgDom.Load(cfgPath);
                         }
                         catch (Exception){ }
+                        Common.__cfgDom = cfgDom;
                     }
 				}
 				return Common.__cfgDom;
@@ -131,8 +132,7 @@ namespace SelsaRo.AIF.MOM.Adapter
 		{
 			get
 			{
-                // As with ConfigDOM, the check is outside the lock, so concurrent first calls may
-                // each create a LogService.
+                // The check is outside the lock, so concurrent first calls may each create a LogService.
                 if (Common.__log == null)
 				{
                     lock (logLock)

@@ -356,14 +356,16 @@ namespace SelsaRo.AIF.MOM.Adapter
             // 使用webservice通信
             if(usingWebservice)
                 retGuidName = "WebService";
+            // 传输组件对象按通信方式和目的服务器缓存
+            string transObjKey = retGuidName + "@" + momSrv;
             #region 1 装载传输层组件，拿到传输层组件对象
             TransportObjectInfo transObjInfo = null;
             string transType = "";
             Type typeOfCom = null;
             bool loadAssemblyNecessity = true;
-            if (_transObjectDic.ContainsKey(retGuidName))
+            if (_transObjectDic.ContainsKey(transObjKey))
             {
-                transObjInfo = _transObjectDic[retGuidName];
+                transObjInfo = _transObjectDic[transObjKey];
                 loadAssemblyNecessity = false;
                 if (transObjInfo.TransObject is IMOMProtocol)
                 {
@@ -470,7 +472,7 @@ namespace SelsaRo.AIF.MOM.Adapter
                                 transObjInfo.TransObject = obj;
                                 transObjInfo.ProtocolParams += transProtNode.OuterXml; // 协议参数
                                 transObjInfo.ModifyRemotingAndWebserviceServerAddress(momSrv);
-                                _transObjectDic.Add(retGuidName, transObjInfo);
+                                _transObjectDic.Add(transObjKey, transObjInfo);
                                 loadAssemblyNecessity = false;
                                 
                             }
@@ -509,7 +511,7 @@ namespace SelsaRo.AIF.MOM.Adapter
                                 transObjInfo.TransObject = obj;
                                 transObjInfo.ProtocolParams += transProtNode.OuterXml; // 协议参数
                                 transObjInfo.ModifyRemotingAndWebserviceServerAddress(momSrv);
-                                _transObjectDic.Add(retGuidName, transObjInfo);
+                                _transObjectDic.Add(transObjKey, transObjInfo);
                                 loadAssemblyNecessity = false;
                             }
                             break;

@@ -47,9 +47,9 @@ namespace SelsaRo.AIF.MOM.Adapter
                                 }
                                 else
                                 {
-                                    Uri u = new Uri(urlValue);
-                                    string host = u.Host;
-                                    urlValue = urlValue.Replace(host, momSrv);
+                                    UriBuilder u = new UriBuilder(urlValue);
+                                    u.Host = momSrv;
+                                    urlValue = u.Uri.AbsoluteUri;
                                 }
                                 node.Attributes["value"].Value = urlValue;
                                 ProtocolParams = doc.OuterXml;

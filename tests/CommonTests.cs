@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using SelsaRo.AIF.MOM.Adapter;
 using SelsaRo.AIF.MOM.Common;
@@ -71,11 +72,22 @@ namespace SelsaRo.AIF.MOM.Tests
 		[Fact]
 		public void QueryServerName_SetBeforeTheFirstRead_IsKept()
 		{
+			Assert.Equal("momhost:9000", InFreshDomain(SetThenRead));
+		}
+
+		[Fact]
+		public void ConfigDOM_ReadByManyThreadsAtFirstUse_IsLoadedForEach()
+		{
+			Assert.Equal(0, InFreshDomain(ReadFromManyThreads));
+		}
+
+		private static object InFreshDomain(CrossAppDomainDelegate call)
+		{
 			AppDomain fresh = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
-				fresh.DoCallBack(SetThenRead);
-				Assert.Equal("momhost:9000", fresh.GetData("name"));
+				fresh.DoCallBack(call);
+				return fresh.GetData("result");
 			}
 			finally
 			{
@@ -86,7 +98,27 @@ namespace SelsaRo.AIF.MOM.Tests
 		private static void SetThenRead()
 		{
 			AdapterCommon.MOMQueryServerName = "momhost:9000";
-			AppDomain.CurrentDomain.SetData("name", AdapterCommon.MOMQueryServerName);
+			AppDomain.CurrentDomain.SetData("result", AdapterCommon.MOMQueryServerName);
+		}
+
+		private static void ReadFromManyThreads()
+		{
+			int unloaded = 0;
+			Barrier start = new Barrier(8);
+			Thread[] readers = new Thread[8];
+			for (int i = 0; i < readers.Length; i++)
+			{
+				readers[i] = new Thread(() =>
+				{
+					start.SignalAndWait();
+					if (AdapterCommon.ConfigDOM.SelectSingleNode("//momQueryServer") == null)
+						Interlocked.Increment(ref unloaded);
+				});
+				readers[i].Start();
+			}
+			foreach (Thread reader in readers)
+				reader.Join();
+			AppDomain.CurrentDomain.SetData("result", unloaded);
 		}
 
 		[Fact]

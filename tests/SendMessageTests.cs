@@ -29,17 +29,19 @@ namespace SelsaRo.AIF.MOM.Tests
 		[Fact]
 		public void SendMessage_ToAServer_ReachesItOverWebServiceAndRemoting()
 		{
+			MOMAdapter adapter = new MOMAdapter();
 			foreach (bool usingWebservice in new[] { true, false })
 			{
+				MOMReceiptState failed = TestDB.State(adapter.SendMessage(
+					TestDB.Message(MsgMode.Async, DeliveryMode.Offline), "nohost.invalid", usingWebservice));
+				Assert.Equal(MOMReceiptStateTag.Failed, failed.ReceiptStateTag);
+				Assert.NotEmpty(failed.Reason);
+
 				MOMMessage msg = TestDB.Message(MsgMode.Publish, DeliveryMode.Offline);
-				MOMReceiptState state = TestDB.State(new MOMAdapter().SendMessage(msg, "localhost", usingWebservice));
+				MOMReceiptState state = TestDB.State(adapter.SendMessage(msg, "localhost", usingWebservice));
 				Assert.Equal(MOMReceiptStateTag.ValidatedSucc, state.ReceiptStateTag);
 				Assert.Equal(1L, hosts.DB.Count("Message", msg.MsgHead.MsgProperties.MsgID));
 			}
-			MOMReceiptState failed = TestDB.State(new MOMAdapter().SendMessage(
-				TestDB.Message(MsgMode.Async, DeliveryMode.Offline), "nohost.invalid", true));
-			Assert.Equal(MOMReceiptStateTag.Failed, failed.ReceiptStateTag);
-			Assert.NotEmpty(failed.Reason);
 		}
 
 		[Fact]
