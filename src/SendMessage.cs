@@ -352,12 +352,12 @@ namespace SelsaRo.AIF.MOM.Adapter
             }
 
             string ret = "";
-            string retGuidName = "Remoting";
+            string pluginName = "Remoting";
             // 使用webservice通信
             if(usingWebservice)
-                retGuidName = "WebService";
+                pluginName = "WebService";
             // 传输组件对象按通信方式和目的服务器缓存
-            string transObjKey = retGuidName + "@" + momSrv;
+            string transObjKey = pluginName + "@" + momSrv;
             #region 1 装载传输层组件，拿到传输层组件对象
             TransportObjectInfo transObjInfo = null;
             string transType = "";
@@ -381,7 +381,7 @@ namespace SelsaRo.AIF.MOM.Adapter
             {
               
                 string xpathStr = string.Format("/configuration/application[@name='MOMAdapter']/transmissionPlugins/plugin[@name='{0}']/momExtendInterface",
-                    retGuidName);
+                    pluginName);
                 //loadTransPlugin
                 System.Xml.XmlNode xmlNode = Common.ConfigDOM.DocumentElement.SelectSingleNode(xpathStr);
                 if (xmlNode == null)
