@@ -35,7 +35,7 @@ namespace SelsaRo.AIF.MOM.Adapter
             MOMMessage momMsg = momBase.QueryReturnMessage(sMsgID);
             if (momMsg != null)
             {
-                ((MessageValidator)momMsg).SetValidate();
+                momMsg.SetValidate();
                 return momMsg.ToXml();
             }
             return null;
@@ -53,7 +53,7 @@ namespace SelsaRo.AIF.MOM.Adapter
             MOMMessage momMsg = momBase.QueryMessageWitting(sMsgID);
             if (momMsg != null)
             {
-                ((MessageValidator)momMsg).SetValidate();
+                momMsg.SetValidate();
                 return momMsg.ToXml();
             }
             return null;
@@ -95,7 +95,7 @@ namespace SelsaRo.AIF.MOM.Adapter
             MOMMessage momMsg = momBase.QueryMessageWittingByTargetInfo(sMsgID, msgRecever);
             if (momMsg != null)
             {
-                ((MessageValidator)momMsg).SetValidate();
+                momMsg.SetValidate();
                 return momMsg.ToXml();
             }
             return null;
@@ -137,7 +137,7 @@ namespace SelsaRo.AIF.MOM.Adapter
             MOMMessage momMsg = momBase.GetMessage(sMsgID);
             if (momMsg != null)
             {
-                ((MessageValidator)momMsg).SetValidate();
+                momMsg.SetValidate();
                 return momMsg.ToXml();
             }
             return null;
@@ -155,7 +155,7 @@ namespace SelsaRo.AIF.MOM.Adapter
             MOMMessage momMsg = momBase.GetMessage(errMsg);
             if (momMsg != null)
             {
-                ((MessageValidator)momMsg).SetValidate();
+                momMsg.SetValidate();
                 return momMsg.ToXml();
             }
             return null;
