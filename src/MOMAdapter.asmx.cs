@@ -67,32 +67,32 @@ namespace SelsaRo.AIF.MOM.Adapter
         public string QueryMessageWittingByTargetInfo(string sMsgID, string sTargetEntityTag, 
             string sTargetAppType, string sTargetAppTag, string sTargetMsgType)
         {
-            MessageReceiver msgRecever = null;
+            MessageReceiver msgReceiver = null;
             if (sTargetAppTag == null || sTargetAppTag.Length == 0)
             {
                 if (sTargetMsgType == null || sTargetMsgType.Length == 0)
                 {
-                    msgRecever = new MessageReceiver(sTargetEntityTag, sTargetAppType);
+                    msgReceiver = new MessageReceiver(sTargetEntityTag, sTargetAppType);
                 }
                 else
                 {
-                    msgRecever = new MessageReceiver(sTargetEntityTag, sTargetAppType, sTargetMsgType);
+                    msgReceiver = new MessageReceiver(sTargetEntityTag, sTargetAppType, sTargetMsgType);
                 }
             }
             else
             {
                 if (sTargetMsgType == null || sTargetMsgType.Length == 0)
                 {
-                    msgRecever = new MessageReceiver(sTargetEntityTag, sTargetAppType);
-                    msgRecever.ApplicationTag = new IBNode("applicationTag", sTargetAppTag);
+                    msgReceiver = new MessageReceiver(sTargetEntityTag, sTargetAppType);
+                    msgReceiver.ApplicationTag = new IBNode("applicationTag", sTargetAppTag);
                 }
                 else
                 {
-                    msgRecever = new MessageReceiver(sTargetEntityTag, sTargetAppType, sTargetMsgType, sTargetAppTag);
+                    msgReceiver = new MessageReceiver(sTargetEntityTag, sTargetAppType, sTargetMsgType, sTargetAppTag);
                 }
             }
             MOMBaseAdapter momBase = new MOMBaseAdapter();
-            MOMMessage momMsg = momBase.QueryMessageWittingByTargetInfo(sMsgID, msgRecever);
+            MOMMessage momMsg = momBase.QueryMessageWittingByTargetInfo(sMsgID, msgReceiver);
             if (momMsg != null)
             {
                 momMsg.SetValidate();
