@@ -32,7 +32,6 @@ namespace SelsaRo.AIF.MOM.Adapter
 				// after Load, so no caller sees one that is still loading.
 				if (Common.__cfgDom == null)
 				{
-					string cfgPath = Common.__sCfgPath;
                     lock (commonLock)
                     {
                         if (Common.__cfgDom != null) return Common.__cfgDom;
@@ -42,7 +41,7 @@ namespace SelsaRo.AIF.MOM.Adapter
                             // If Load throws, the empty XmlDocument stays cached and is never
                             // reloaded, so later reads see a document with no DocumentElement;
                             // callers catch the resulting exception and fall back.
-                            cfgDom.Load(cfgPath);
+                            cfgDom.Load(Common.__sCfgPath);
                         }
                         catch (Exception){ }
                         Common.__cfgDom = cfgDom;
@@ -137,8 +136,7 @@ namespace SelsaRo.AIF.MOM.Adapter
 				{
                     lock (logLock)
                     {
-                        string cfgPath = Common.__sCfgPath;
-                        Common.__log = new LogService(cfgPath, __sAppID);
+                        Common.__log = new LogService(Common.__sCfgPath, __sAppID);
                     }
 				}
                 return Common.__log;

@@ -133,21 +133,18 @@ namespace SelsaRo.AIF.MOM.Adapter
                     MOMMessageOnLineRouter onSrvRouter = new MOMMessageOnLineRouter();
 
                     //消息流转
-                    MOMMessage retMsg = null;
                     object tmp = null;
 
                     onSrvRouter.Route(msg, out tmp);
                     // The router's result is cast with as, so a non-message result makes this
                     // method return null rather than a receipt.
-                    retMsg = tmp as MOMMessage;
-                    return retMsg;
+                    return tmp as MOMMessage;
                 }
                 else
                 {
                     //异步方式，返回一个成功接收的回执
-                    string xml = "received";
                     return MessageUtilities.CreateStandardReceipt(msg,
-                        MOMReceiptStateTag.ValidatedSucc, MOMSrvCommon.MOMSrvConfig.IdentityName, MOMSrvCommon.MOMSrvConfig.ClusterSrvName, xml);
+                        MOMReceiptStateTag.ValidatedSucc, MOMSrvCommon.MOMSrvConfig.IdentityName, MOMSrvCommon.MOMSrvConfig.ClusterSrvName, "received");
                 }
             }
             catch (Exception ex)
@@ -181,9 +178,8 @@ namespace SelsaRo.AIF.MOM.Adapter
         /// </summary>
         public ErrorMessage[] GetErrorMessages()
         {
-            ErrorMessage[] errMsgs = null;
             //先取同步出错的消息（MsgMode为0）
-            errMsgs = msgDbHelper.GetErrorMessages(false);
+            ErrorMessage[] errMsgs = msgDbHelper.GetErrorMessages(false);
             if (errMsgs == null || errMsgs.Length == 0)
             {
                 //如果没有同步出错的消息，再取异步的错误消息
