@@ -27,8 +27,8 @@ namespace SelsaRo.AIF.MOM.Adapter
         {
             // Uri throws on a malformed address, so a bad URL fails at construction rather than on
             // the first call.
-            Uri sInfo = new Uri(sUrl);
-            __sInternalUrl = sInfo.AbsoluteUri;
+            Uri uri = new Uri(sUrl);
+            __sInternalUrl = uri.AbsoluteUri;
             // Activator.GetObject builds a transparent proxy without contacting the server;
             // connection errors appear on the first remote call.
             __oInternalObj = (IMOMQueryServiceProxy)Activator.GetObject(typeof(IMOMQueryServiceProxy), __sInternalUrl);
